@@ -330,9 +330,9 @@ namespace QQCleaner
 					string[] dirs = Directory.GetDirectories(this.txtQQPath.Text);
 					for(int i=0; i<dirs.Length; i++)
 					{
-						// GetDirectories returns full paths, so only the part after the last "\"
-						// is kept as the number.
-						string QQNum = dirs[i].Substring(dirs[i].LastIndexOf("\\")+1);
+						// GetDirectories returns full paths, so only the folder's own name
+						// (Path.GetFileName) is kept as the number.
+						string QQNum = Path.GetFileName(dirs[i]);
 						// Only folder names of 5 to 11 digits count as accounts; "12345" is
 						// listed, while "1234" and "All Users" are not.
 						if(Regex.IsMatch(QQNum, @"^\d{5,11}$"))
