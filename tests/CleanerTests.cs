@@ -118,7 +118,7 @@ namespace QQCleaner.Tests
 
 		static string[] Items(CheckedListBox list)
 		{
-			return list.Items.Cast<object>().Select(i => i + (list.GetItemChecked(list.Items.IndexOf(i)) ? "+" : "-")).ToArray();
+			return Enumerable.Range(0, list.Items.Count).Select(i => list.Items[i] + (list.GetItemChecked(i) ? "+" : "-")).ToArray();
 		}
 
 		[Fact]
