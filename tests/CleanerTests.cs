@@ -72,11 +72,10 @@ namespace QQCleaner.Tests
 			Registry.LocalMachine.CreateSubKey(Key).SetValue("Install", root);
 		}
 
-		Cleaner Start()
+		void Start()
 		{
 			form = new Cleaner();
 			form.Show();
-			return form;
 		}
 
 		T Get<T>(string name) where T : Control
