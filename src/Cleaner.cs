@@ -301,10 +301,15 @@ namespace QQCleaner
 			try{
 				// If the key is missing, OpenSubKey returns null and the call throws; the catch
 				// logs it.
-				path = (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TENCENT\QQ").GetValue("Install");
+				using(RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TENCENT\QQ"))
+					path = (string)key.GetValue("Install");
 
 				if(path!=null && path!="")
 				{
+					// As in the browse handler, a trailing "\" is added, as folder paths are joined
+					// straight onto this root.
+					if(!path.EndsWith("\\") && !path.EndsWith("/"))
+						path += "\\";
 					this.txtQQPath.Text	= path;
 					WriteMessage("读取QQ路径成功!");
 				}

@@ -245,6 +245,15 @@ namespace QQCleaner.Tests
 			Assert.False(Directory.Exists(root + "12345"));
 			Assert.Contains("删除目录成功", Log);
 			Assert.Empty(Get<ComboBox>("ddlQQNum").Items);
+
+			// A root registered without a trailing separator still names the account folder.
+			root = Install("12345");
+			Register(root.TrimEnd('/'));
+			form.Dispose();
+			Start();
+			Answer(dialog => Press(dialog, "Yes"));
+			Click("BtnDelNum");
+			Assert.False(Directory.Exists(root + "12345"));
 		}
 
 		[Fact]
